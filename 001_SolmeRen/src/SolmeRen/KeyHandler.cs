@@ -1,0 +1,12 @@
+using Microsoft.Xna.Framework.Input;
+
+namespace Attraction
+{
+    class KeyHandler
+    {
+        public class KeyFilter
+        {
+        }
+    }
+
+}

@@ -1,0 +1,9 @@
+using Artemis;
+
+namespace AttractionLibrary.Components
+{
+    public class PrefabComponent : Component
+    {
+        public string Base { get; set; }
+    }
+}

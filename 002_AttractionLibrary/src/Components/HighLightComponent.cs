@@ -1,0 +1,9 @@
+using Artemis;
+
+namespace AttractionLibrary.Components
+{
+    internal class HighLightComponent : Component
+    {
+        public bool Targeted { get; set; }
+    }
+}
