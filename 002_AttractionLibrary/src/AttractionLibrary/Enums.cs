@@ -9,7 +9,8 @@ namespace AttractionLibrary
   public enum DISPLAYLAYER
     {
     Background, Parallax1, Parallax2, NearBackground, Collideable, Fill, 
-    NearForeground, Parallax3, CameraOverlay
+    NearForeground, Parallax3, CameraOverlay,
+    ModelLayer = Collideable
     }
 
   /// <summary>
@@ -17,12 +18,16 @@ namespace AttractionLibrary
   /// </summary>
   public enum GAMESTATE
     {
-    InMenu, Loading, InGame, Paused, Initial
+    InMenu, Loading, InGame, Paused, Initial,
+    MENU = InMenu, INITIALIZATION = Loading, NONE = Initial,
+    LEVEL = InGame, ALIVE = InGame, TITLE_INGAME = InGame, LEVEL_INTRO = InGame,
+    PAUSE = Paused, PAUSED = Paused, TITLE_PAUSED = Paused
     }
 
   public enum INPUTDEVICE
     {
-    Gamepad, KeyboardMouse
+    Gamepad, KeyboardMouse,
+    GAMEPAD = Gamepad, KEYBOARD_MOUSE = KeyboardMouse
     }
 
   /// <summary>
@@ -106,7 +111,8 @@ namespace AttractionLibrary
 
   public enum MENU_TRANSITION
     {
-    None, Slow, Medium, Fast
+    None, Slow, Medium, Fast,
+    NONE = None, CUT_TO = None, FADE = Slow, FAST = Fast, ULTRAFAST
     }
 
 /// <summary>

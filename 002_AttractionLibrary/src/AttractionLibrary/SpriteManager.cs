@@ -59,9 +59,9 @@ namespace AttractionLibrary
             _content = content;
 
             Load("potatoHead");
-            LoadPack("Doodads\\zone1(cave)\\zone1");
-            LoadPack("Doodads\\zone2(city)\\zone2");
-            LoadPack("Doodads\\zone3(mushroom)\\zone3");
+            LoadPack("Doodads/zone1(cave)/zone1");
+            LoadPack("Doodads/zone2(city)/zone2");
+            LoadPack("Doodads/zone3(mushroom)/zone3");
             LoadPack("beta3");
         }
 
@@ -78,7 +78,7 @@ namespace AttractionLibrary
             Texture2D texture = null;
 
             //grab sprite sheet of the names
-            string[] actualTexturePath = { "Paintable\\", "GUI\\" };
+            string[] actualTexturePath = { "Paintable/", "GUI/" };
             foreach (string path in actualTexturePath)
             {
                 texture = loadTexture(path + textureInfo[0]);
@@ -155,23 +155,23 @@ namespace AttractionLibrary
                 texture = loadTexture(name);
                 if (texture == null)
                 {
-                    texture = loadTexture("Doodads\\" + name);
+                    texture = loadTexture("Doodads/" + name);
                 }
                 if (texture == null)
                 {
-                    texture = loadTexture("Doodads\\zone1\\" + name);
+                    texture = loadTexture("Doodads/zone1/" + name);
                 }
                 if (texture == null)
                 {
-                    texture = loadTexture("Doodads\\zone2\\" + name);
+                    texture = loadTexture("Doodads/zone2/" + name);
                 }
                 if (texture == null)
                 {
-                    texture = loadTexture("Doodads\\zone3\\" + name);
+                    texture = loadTexture("Doodads/zone3/" + name);
                 }
                 if (texture == null)
                 {
-                    texture = loadTexture("Doodads\\zone4\\" + name);
+                    texture = loadTexture("Doodads/zone4/" + name);
                 }
 
                 if (texture != null)
@@ -269,13 +269,13 @@ namespace AttractionLibrary
 
             Texture2D texture;
 
-            if (File.Exists("Content\\Textures\\" + filename + ".png"))
+            if (File.Exists("Content/Textures/" + filename + ".png"))
             {
                 IGraphicsDeviceService s = (IGraphicsDeviceService)_content.ServiceProvider.GetService(typeof(IGraphicsDeviceService));
                 GraphicsDevice g = s.GraphicsDevice;
 
                 Texture2D ret;
-                using (FileStream fs = new FileStream("Content\\Textures\\" + filename + ".png", FileMode.Open, FileAccess.Read))
+                using (FileStream fs = new FileStream("Content/Textures/" + filename + ".png", FileMode.Open, FileAccess.Read))
                 {
                     ret = Texture2D.FromStream(g, fs);
                 }
@@ -284,7 +284,7 @@ namespace AttractionLibrary
 
                 texture = ret;
             }
-            else if (File.Exists("Content\\Textures\\" + filename + ".xnb"))
+            else if (File.Exists("Content/Textures/" + filename + ".xnb"))
             {
                 texture = _content.Load<Texture2D>("Textures\\" + filename);
             }
@@ -334,7 +334,7 @@ namespace AttractionLibrary
 
         public void LoadPack(string filename)
         {
-            using (StreamReader sr = new StreamReader("Content\\Textures\\" + filename + ".txt"))
+            using (StreamReader sr = new StreamReader("Content/Textures/" + filename + ".txt"))
             {
                 Texture2D texture = loadTexture(filename);
 

@@ -4,7 +4,7 @@ using FarseerPhysics.Factories;
 
 namespace AttractionLibrary
 	{
-    public enum ALIGN { Left, Center, Right }
+    public enum ALIGN { Left, Center, Right, LEFT = Left, CENTER = Center, MIDDLE = Center, RIGHT = Right }
 
 	/// <summary>
 	/// A single tile within a tile map.

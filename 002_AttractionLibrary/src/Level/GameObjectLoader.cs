@@ -13,7 +13,6 @@ using FarseerPhysics.Factories;
 using AttractionLibrary.Animation;
 using AttractionLibrary.Components;
 using AttractionLibrary.Systems;
-using AttractionLibrary.Utility;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;

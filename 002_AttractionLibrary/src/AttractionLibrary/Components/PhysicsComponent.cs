@@ -2,7 +2,6 @@ using System;
 using Artemis;
 using FarseerPhysics.Common;
 using FarseerPhysics.Collision.Shapes;
-using FarseerPhysics.Common.Decomposition;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using Microsoft.Xna.Framework;

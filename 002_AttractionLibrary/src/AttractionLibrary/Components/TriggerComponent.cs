@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Artemis;
-using Artemis.Extensions;
 
 namespace AttractionLibrary.Components
     {

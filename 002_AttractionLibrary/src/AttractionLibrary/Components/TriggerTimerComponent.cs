@@ -1,5 +1,4 @@
 using Artemis;
-using Artemis.Extensions;
 
 namespace AttractionLibrary.Components
     {

@@ -4,9 +4,6 @@ using System.Xml.Linq;
 using System.Linq;
 using System.IO;
 using Artemis;
-using Artemis.Utils;
-using Artemis.Attributes;
-using Artemis.Extensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -107,10 +104,10 @@ namespace AttractionLibrary.Level
         private void buildLevelList()
             {
             _levelList.Clear();
-            string levelsFile = "Content\\Levels\\trial_levels.xml";
+            string levelsFile = "Content/Levels/trial_levels.xml";
             if (!Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode)
                 {
-                levelsFile = "Content\\Levels\\fullgame_levels.xml";
+                levelsFile = "Content/Levels/fullgame_levels.xml";
                 }
 
             var doc = XDocument.Load(levelsFile);
@@ -250,12 +247,12 @@ namespace AttractionLibrary.Level
 
             if (String.IsNullOrEmpty(dir))
                 {
-                dir = "Content\\Levels";
+                dir = "Content/Levels";
                 }
             UnLoadLevel();
             name = Path.GetFileNameWithoutExtension(name);
             _levelName = name;
-            _levelPath = dir + "\\" + name + ".xml";
+            _levelPath = dir + "/" + name + ".xml";
 
             LoadTemplates();
 
@@ -360,7 +357,7 @@ namespace AttractionLibrary.Level
 
         public void LoadTemplates()
             {
-            var doc = XDocument.Load("Content\\editorSpecialObjects.xml");
+            var doc = XDocument.Load("Content/editorSpecialObjects.xml");
             if (doc != null)
                 {
                 try

@@ -10,13 +10,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using AttractionLibrary.Components;
-using Artemis.Manager;
-using Artemis.System;
-using Artemis.Utils;
 using ProjectMercury.Renderers;
 using Artemis;
-using Artemis.Attributes;
-using ProjectMercury.Effects;
 
 namespace AttractionLibrary.Systems
 {

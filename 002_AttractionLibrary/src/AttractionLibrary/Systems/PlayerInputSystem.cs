@@ -1,6 +1,4 @@
 using Artemis;
-using Artemis.Manager;
-using Artemis.System;
 using AttractionLibrary;
 using AttractionLibrary.Components;
 using Microsoft.Xna.Framework;

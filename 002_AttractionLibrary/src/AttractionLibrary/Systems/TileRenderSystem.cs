@@ -10,16 +10,10 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using AttractionLibrary.Components;
-using Artemis.Manager;
-using Artemis.System;
-using Artemis.Utils;
 using ProjectMercury.Renderers;
 using Artemis;
 using FarseerPhysics.Dynamics;
-using ProjectMercury.Effects;
-using Artemis.Attributes;
 using Math = System.Math;
-using AttractionLibrary.Networking;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace AttractionLibrary.Systems
@@ -274,6 +268,26 @@ namespace AttractionLibrary.Systems
 
         protected override void End()
         {
+        }
+
+        private const float zoomOutFactor = 0.5f;
+        private float _zoomBeforeZoomOut = 1f;
+
+        /// <summary>
+        /// Zooms the camera out to show more of the level.
+        /// </summary>
+        public void CameraZoomOut()
+        {
+            _zoomBeforeZoomOut = _camera.Zoom;
+            _camera.Zoom = _zoomBeforeZoomOut * zoomOutFactor;
+        }
+
+        /// <summary>
+        /// Zooms the camera back in to where it was before CameraZoomOut.
+        /// </summary>
+        public void CameraZoomIn()
+        {
+            _camera.Zoom = _zoomBeforeZoomOut;
         }
 
         #region Privates

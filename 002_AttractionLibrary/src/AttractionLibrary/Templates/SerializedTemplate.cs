@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Artemis;
-using Artemis.Manager;
-using Artemis.System;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

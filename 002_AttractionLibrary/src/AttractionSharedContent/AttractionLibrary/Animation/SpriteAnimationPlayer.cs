@@ -28,10 +28,10 @@ namespace AttractionLibrary.Animation
 
         private SpriteAnimation LoadAnimation(string filename)
         {
-            string realPath = "Content\\" + filename;
+            string realPath = "Content/" + filename;
             string relPath = filename;
 
-            string tag = filename.Substring(filename.LastIndexOf("\\") + 1).Replace(".txt", "");
+            string tag = filename.Substring(filename.LastIndexOf("/") + 1).Replace(".txt", "");
             if (_animationCache.ContainsKey(tag))
             {
                 return _animationCache[tag];
@@ -94,20 +94,20 @@ namespace AttractionLibrary.Animation
                 filename = relPath;
             }
 
-            if(File.Exists("Content\\" + filename + ".png"))
+            if(File.Exists("Content/" + filename + ".png"))
             {
                 IGraphicsDeviceService s = (IGraphicsDeviceService)ContentManager.ServiceProvider.GetService(typeof(IGraphicsDeviceService));
                 GraphicsDevice g = s.GraphicsDevice;
 
                 Texture2D ret;
-                using(FileStream fs = new FileStream("Content\\" + filename + ".png", FileMode.Open, FileAccess.Read))
+                using(FileStream fs = new FileStream("Content/" + filename + ".png", FileMode.Open, FileAccess.Read))
                 {
                     ret = Texture2D.FromStream(g, fs);
                 }
                 _textureCache[relPath] = ret;
                 return ret;        
             }
-            else if(File.Exists("Content\\" + filename + ".xnb"))
+            else if(File.Exists("Content/" + filename + ".xnb"))
             {
                 return ContentManager.Load<Texture2D>(filename);
             }
@@ -121,14 +121,14 @@ namespace AttractionLibrary.Animation
         {
             _animations.Clear();
             if (string.IsNullOrEmpty(tag)) return;
-            DirectoryInfo d = new System.IO.DirectoryInfo("Content\\Animations\\");
+            DirectoryInfo d = new System.IO.DirectoryInfo("Content/Animations/");
             if (d.Exists)
             {
                 foreach (var f in d.GetFiles("*.txt"))
                 {
                     if (f.Name.StartsWith(tag))
                     {
-                        SpriteAnimation s = LoadAnimation("Animations\\" + f.Name);
+                        SpriteAnimation s = LoadAnimation("Animations/" + f.Name);
                         _animations.Add(s.Name, s);
                     }
                 }
