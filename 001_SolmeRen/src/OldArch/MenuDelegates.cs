@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
 using Artemis;
-using Artemis.System;
-using Artemis.Manager;
 using AttractionLibrary;
 using Microsoft.Xna.Framework.Storage;
 
@@ -26,7 +24,7 @@ namespace Attraction
                 }
             }
         }
-        public static void LoadLevel(Game1 game, string level, Menu menu)
+        public static void LoadLevel(Game1 game, string level, Menu menu = null)
         {
             game.GameMenuSystem.PreviousMenu = game.GameMenuSystem.ActiveMenu;
             game.GameMenuSystem.ActiveMenu.GoToNext(menu);

@@ -559,7 +559,7 @@ namespace Attraction
                 ms = Mouse.GetState();
 
                 gp = GamePad.GetState(AttractionLibrary.Globals.Player.CONTROLLER);
-                if (!gp.IsConnected)
+                if (!gp.IsConnected && AttractionLibrary.Globals.Player.INPUT_DEVICE == INPUTDEVICE.GAMEPAD)
                 {
                     _menuSystem.Pause();
                 }
@@ -654,7 +654,7 @@ namespace Attraction
 
                 #region SpriteBatch Rendering
 
-                spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend);
                 _menuSystem.Draw(spriteBatch);
                 spriteBatch.Draw(_vignette, Vector2.Zero, Color.White);
                 spriteBatch.End();

@@ -78,7 +78,7 @@ namespace Attraction
 
         public override void Initialize()
         {
-            Globals.Player.INPUT_DEVICE = INPUTDEVICE.GAMEPAD;
+            Globals.Player.INPUT_DEVICE = GamePad.GetState(Globals.Player.CONTROLLER).IsConnected ? INPUTDEVICE.GAMEPAD : INPUTDEVICE.KEYBOARD_MOUSE;
 
             _levelSelectMenus.Add(new List<Menu>());
             _levelSelectMenus.Add(new List<Menu>());
