@@ -1,4 +1,7 @@
+using System.Linq;
 using Attraction;
+using AttractionLibrary;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -32,6 +35,97 @@ namespace Attraction.Tests
                 GameRunner.Idle(game, 0.5);
                 Assert.Same(menus._mainMenu, menus.ActiveMenu);
                 Assert.Equal(new[] { "New Game", "Level Select", "Options", "Exit" }, GameRunner.Items(menus._mainMenu));
+            }
+        }
+
+        [Fact]
+        public void OptionsSlidersSetTheVolumesAndGenderAndOkReturnsToTheMainMenu()
+        {
+            using (Game1 game = GameRunner.Start())
+            {
+                GameRunner.GoToMainMenu(game);
+                MenuSystem menus = game.GameMenuSystem;
+                GameRunner.Press(game, Keys.Down);
+                GameRunner.Press(game, Keys.Down);
+                GameRunner.Press(game, Keys.Enter);
+                GameRunner.Idle(game, 1);
+                Assert.Contains("OPTIONS", GameRunner.Items(menus.ActiveMenu));
+
+                float music = game.AudioManager.MusicVolume;
+                GameRunner.Press(game, Keys.Left);
+                Assert.Equal(music - 0.1f, game.AudioManager.MusicVolume, 3);
+
+                float effects = game.AudioManager.SoundVolume;
+                GameRunner.Press(game, Keys.Down);
+                GameRunner.Press(game, Keys.Right);
+                Assert.Equal(effects + 0.1f, game.AudioManager.SoundVolume, 3);
+
+                float gender = Globals.Levels.SAVE_GAME_DATA.Value.Gender;
+                GameRunner.Press(game, Keys.Down);
+                GameRunner.Press(game, Keys.Left);
+                Assert.Equal(gender - 0.1f, Globals.Levels.SAVE_GAME_DATA.Value.Gender, 3);
+
+                GameRunner.Press(game, Keys.Down);
+                GameRunner.Press(game, Keys.Enter);
+                GameRunner.Idle(game, 1);
+                Assert.Same(menus._mainMenu, menus.ActiveMenu);
+            }
+        }
+
+        [Fact]
+        public void LevelSelectLocksZonesUntilTheirFirstLevelIsDoneAndStartsALevel()
+        {
+            using (Game1 game = GameRunner.Start())
+            {
+                GameRunner.GoToMainMenu(game);
+                MenuSystem menus = game.GameMenuSystem;
+                GameRunner.Press(game, Keys.Down);
+                GameRunner.Press(game, Keys.Enter);
+                GameRunner.Idle(game, 1);
+
+                var zones = GameRunner.ItemsOf(menus.ActiveMenu);
+                Assert.Equal(new[] { "ZONE SELECT", "Main Menu", "Rhapsody in Blue", "Golden Age", "Lost Generation" }, zones.Select(item => item.Text));
+                Assert.NotEqual(Color.Gray, zones[2].FontColor);
+                Assert.Equal(Color.Gray, zones[3].FontColor);
+                Assert.Equal(Color.Gray, zones[4].FontColor);
+
+                // Finishing zone_2_01 unlocks zone 2: the time is recorded when the next level loads.
+                Globals.Levels.LEVEL_MANAGER.Value.LevelName = "zone_3_01";
+                Globals.Levels.START_TIMING = true;
+                game.LevelTime = 12f;
+                game.LoadLevel("zone_3_01", null);
+                GameRunner.RunUntil(game, () => GameRunner.InLevel());
+                MenuDelegates.QuitToMainMenu(game, menus, menus._mainMenu);
+                GameRunner.Press(game, Keys.Down);
+                GameRunner.Press(game, Keys.Enter);
+                GameRunner.Idle(game, 1);
+                zones = GameRunner.ItemsOf(menus.ActiveMenu);
+                Assert.NotEqual(Color.Gray, zones[3].FontColor);
+                Assert.Equal(Color.Gray, zones[4].FontColor);
+
+                GameRunner.Press(game, Keys.Enter);
+                GameRunner.Idle(game, 1);
+                Assert.Contains("Level 1", GameRunner.Items(menus.ActiveMenu));
+                GameRunner.Press(game, Keys.Enter);
+                GameRunner.RunUntil(game, () => GameRunner.InLevel() && menus.ActiveMenu == null);
+                Assert.Equal("zone_1_01", Globals.Levels.LEVEL_MANAGER.Value.LevelName);
+            }
+        }
+
+        [Fact]
+        public void ExitOnTheMainMenuClosesTheGame()
+        {
+            using (Game1 game = GameRunner.Start())
+            {
+                bool exiting = false;
+                game.Exiting += (sender, args) => exiting = true;
+                GameRunner.GoToMainMenu(game);
+                for (int i = 0; i < 3; i++)
+                {
+                    GameRunner.Press(game, Keys.Down);
+                }
+                GameRunner.Press(game, Keys.Enter);
+                GameRunner.RunUntil(game, () => exiting, 5);
             }
         }
     }

@@ -384,6 +384,7 @@ namespace Attraction
                 }
 
                 _menuSystem.ResetLevelSelect();
+                _menuSystem.ResetZoneSelect();
             }
             _levelTime = 0;
             AttractionLibrary.Globals.Levels.START_TIMING = false;

@@ -441,7 +441,7 @@ namespace Attraction
             _triggerMenu = new Menu(_game, MENU_TRANSITION.FADE, giveItem, Globals.Menu.BACKGROUNDCOLOR, (float)Globals.Menu.OPACITY, Globals.Menu.FONT_VEGUR, Globals.Menu.TEXTCOLOR);
 
             _triggerMenu += new TextScreen(text, _game, false);
-            _triggerMenu += new SimpleButton(true, "OK", _game, ALIGN.CENTER, null);
+            _triggerMenu += new SimpleButton(true, "OK", _game, ALIGN.CENTER, () => { _activeMenu = null; });
             _triggerMenu.Initialize(_contentManager);
 
             _activeMenu = _triggerMenu;
