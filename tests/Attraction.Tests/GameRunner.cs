@@ -15,6 +15,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Attraction.Tests
 {
     /// <summary>
@@ -40,8 +42,7 @@ namespace Attraction.Tests
             Globals.Player.KILLED = false;
             Globals.Levels.CURRENT_LEVEL_DEATH_COUNT = 0;
             Globals.Controls.IGNORE_INPUT = false;
-            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
-            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
+            RestartAudio();
             // Static render states of the library stay bound to the device of the game that drew first.
             FieldInfo device = typeof(GraphicsResource).GetField("graphicsDevice", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (Type type in typeof(Globals).Assembly.GetTypes())
@@ -59,9 +60,11 @@ namespace Attraction.Tests
             return game;
         }
 
-        public static MenuSystem Menus(Game1 game)
+        /// <summary>A game shuts the sound system down when it is disposed: let the next one start it.</summary>
+        public static void RestartAudio()
         {
-            return game.GameMenuSystem;
+            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
         }
 
         /// <summary>Presses and releases keys in the active menu.</summary>
