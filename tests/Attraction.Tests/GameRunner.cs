@@ -33,9 +33,10 @@ namespace Attraction.Tests
     /// </summary>
     public static class GameRunner
     {
-        public static Game1 Start()
+        /// <summary>Starts the game in the given folder (by default the output folder, which holds Content/).</summary>
+        public static Game1 Start(string folder = null)
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            Directory.SetCurrentDirectory(folder ?? AppContext.BaseDirectory);
             // A game's globals outlive it: the next game starts from a clean slate.
             Globals.Levels.CURRENT_LEVEL_BG = null;
             Globals.Levels.CURRENT_LEVEL = string.Empty;
@@ -145,6 +146,7 @@ namespace Attraction.Tests
         public static void PlayLevel(Game1 game, string level)
         {
             Globals.Levels.CURRENT_LEVEL = level;
+            Frame(game);
             RunUntil(game, () => InLevel() && game.GameMenuSystem.ActiveMenu == null);
         }
 
