@@ -89,8 +89,8 @@ namespace AttractionLibrary.Animation
         {
             Model model = currentModel();
             PhysicsComponent physics = Target == null ? null : Target.GetComponent<PhysicsComponent>();
-            ModelComponent component = modelComponent() ?? new ModelComponent { CenterOffset = Vector3.Zero, Scale = 1f };
-            if (model == null || physics == null || !component.Visible) return;
+            ModelComponent component = modelComponent();
+            if (model == null || physics == null || component == null || !component.Visible) return;
 
             if (_worldTransforms == null || _worldTransforms.Length != model.Bones.Count)
             {
