@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Attraction;
 using AttractionLibrary;
 using Microsoft.Xna.Framework;
@@ -69,6 +70,9 @@ namespace Attraction.Tests
                 GameRunner.Press(game, Keys.Enter);
                 GameRunner.Idle(game, 1);
                 Assert.Same(menus._mainMenu, menus.ActiveMenu);
+                // Coming back, the main menu fades in again and is drawn.
+                GameRunner.Idle(game, 1.5);
+                Assert.Equal(1f, (float)typeof(Menu).GetField("_menuAlpha", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menus._mainMenu));
             }
         }
 

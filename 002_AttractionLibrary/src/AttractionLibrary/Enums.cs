@@ -112,7 +112,7 @@ namespace AttractionLibrary
   public enum MENU_TRANSITION
     {
     None, Slow, Medium, Fast,
-    NONE = None, CUT_TO = None, FADE = Slow, FAST = Fast, ULTRAFAST
+    NONE = None, FADE = Slow, FAST = Fast, ULTRAFAST, CUT_TO
     }
 
 /// <summary>
