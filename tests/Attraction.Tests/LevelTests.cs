@@ -23,6 +23,11 @@ namespace Attraction.Tests
                 Assert.NotNull(GameRunner.Player);
                 Assert.Same(game.AudioManager.zone_2_playlist, game.AudioManager.playlist);
                 Assert.True(game.AudioManager.PlaylistPlaying);
+
+                SpriteManager sprites = Globals.Levels.LEVEL_MANAGER.Value.SpriteManager;
+                Assert.Equal("potatoHead:top", sprites.Load("potatoHead.png:top").Name);
+                Assert.Equal("AngleTile", sprites.Load("AngleTile.png").Name);
+                Assert.Same(sprites["potatoHead"], sprites.Load("AngleTile:nothing"));
             }
         }
 

@@ -92,7 +92,8 @@ namespace AttractionLibrary
                 {
                     textureInfo[0] = name.Substring(0, endIndex-4);
 
-                    name = textureInfo[0] + ":" + textureInfo[1];
+                    name = textureInfo[0] + (endIndex < name.Length ? ":" + textureInfo[1] : string.Empty);
+                    endIndex = textureInfo[0].Length;
                 }
 
                 Vector2 origin = new Vector2(32, 32);
@@ -148,7 +149,7 @@ namespace AttractionLibrary
                     newSprite.Path = textureInfo[0];
                 }
 
-                return _sprites[name];
+                return _sprites.ContainsKey(name) ? _sprites[name] : _sprites["potatoHead"]; //default sprite for a part the sheet lacks
             }
             else //search the other content folders
             {
