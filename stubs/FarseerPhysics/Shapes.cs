@@ -93,7 +93,7 @@ namespace FarseerPhysics.Collision.Shapes
 
     public class CircleShape : Shape
     {
-        internal float Radius;
+        public float Radius;
 
         public CircleShape(float radius, float density) : base(ShapeType.Circle, density)
         {

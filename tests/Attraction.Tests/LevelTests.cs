@@ -1,7 +1,10 @@
 using System.Linq;
+using System.Xml.Linq;
 using Attraction;
 using AttractionLibrary;
+using AttractionLibrary.Animation;
 using AttractionLibrary.Components;
+using AttractionLibrary.Editor;
 using AttractionLibrary.Systems;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
@@ -28,6 +31,10 @@ namespace Attraction.Tests
                 Assert.Equal("potatoHead:top", sprites.Load("potatoHead.png:top").Name);
                 Assert.Equal("AngleTile", sprites.Load("AngleTile.png").Name);
                 Assert.Same(sprites["potatoHead"], sprites.Load("AngleTile:nothing"));
+
+                XElement saved = ComponentSerializer.Serialize(new XElement("entity"), GameRunner.Player.GetComponent<AnimationComponent>());
+                AnimationComponent copy = (AnimationComponent)ComponentSerializer.Deserialize(saved.Element("AnimationComponent"), null);
+                Assert.IsType<SkinnedModelAnimationPlayer>(copy.AnimationPlayer);
             }
         }
 

@@ -64,7 +64,7 @@ namespace Attraction.Tests
                 Position = new Vector2(3, 4), Rotation = 0.5f, IsSensor = true, Friction = 0.25f, BodyType = BodyType.Kinematic,
                 PhysicsShape = new PolygonShape(PolygonTools.CreateRectangle(1, 0.5f), 1f)
             });
-            MovementComponent movement = new MovementComponent { Velocity = 2, IsLooping = true, IsRelative = true, RotationVelocity = 0.25f };
+            MovementComponent movement = new MovementComponent { Velocity = 2, IsLooping = true, IsRelative = true, RotationVelocity = 0.25f, Easing = MovementComponent.EasingMethod.Cubic };
             movement.Nodes.Add(Vector2.Zero);
             movement.Nodes.Add(new Vector2(4, 0));
             door.AddComponent(movement);
@@ -88,6 +88,13 @@ namespace Attraction.Tests
             Assert.True(copy.GetComponent<ParticleComponent>() == door.GetComponent<ParticleComponent>());
             Assert.Equal(30f, copy.GetComponent<MagnetComponent>().AttractMagnetStrength);
             Assert.Equal(10f, copy.GetComponent<MagnetComponent>().RepelMagnetStrength);
+
+            Entity ball = world.CreateEntity();
+            ball.AddComponent(new PhysicsComponent(ball) { PhysicsShape = new CircleShape(0.5f, 1f) });
+            ball.Refresh();
+            level = new EntitySerializer().Serialize(new XElement("level"), ball, world);
+            Shape shape = new EntitySerializer().Deserialize(level.Element("entity"), null, new EntityWorld()).GetComponent<PhysicsComponent>().PhysicsShape;
+            Assert.True(new CircleShape(0.5f, 1f).CompareTo(shape));
         }
 
         [Fact]

@@ -1018,6 +1018,7 @@ namespace AttractionLibrary.Editor
             element.Add(new XAttribute("velocity", actual.Velocity));
             element.Add(new XAttribute("isLooping", actual.IsLooping));
             element.Add(new XAttribute("rotationVelocity", actual.RotationVelocity));
+            element.Add(new XAttribute("easing", actual.Easing));
             if (actual.IsRelative)
             {
                 element.Add(new XAttribute("isRelative", true));
@@ -1108,6 +1109,10 @@ namespace AttractionLibrary.Editor
             AnimationComponent actual = (AnimationComponent)component;
 
             element.Add(new XAttribute("startAnimation", actual.CurrentAnimation.Name));
+            if (actual.AnimationPlayer is AttractionLibrary.Animation.SkinnedModelAnimationPlayer)
+            {
+                element.Add(new XAttribute("player_type", "modelAnimation"));
+            }
 
             return element;
         }
@@ -1253,6 +1258,13 @@ namespace AttractionLibrary.Editor
                 }
                 parent.Add(shp);
                 return;
+            }
+            CircleShape circle = shape as CircleShape;
+            if (circle != null)
+            {
+                parent.Add(new XElement("shape",
+                    new XAttribute("type", "circle"),
+                    new XAttribute("radius", circle.Radius)));
             }
         }
 
