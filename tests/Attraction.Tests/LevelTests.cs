@@ -35,6 +35,8 @@ namespace Attraction.Tests
                 XElement saved = ComponentSerializer.Serialize(new XElement("entity"), GameRunner.Player.GetComponent<AnimationComponent>());
                 AnimationComponent copy = (AnimationComponent)ComponentSerializer.Deserialize(saved.Element("AnimationComponent"), null);
                 Assert.IsType<SkinnedModelAnimationPlayer>(copy.AnimationPlayer);
+                AnimationComponent unstarted = (AnimationComponent)ComponentSerializer.Deserialize(new XElement("AnimationComponent"), null);
+                Assert.Null(ComponentSerializer.Serialize(new XElement("entity"), unstarted).Element("AnimationComponent").Attribute("startAnimation"));
             }
         }
 

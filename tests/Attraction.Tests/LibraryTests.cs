@@ -91,10 +91,12 @@ namespace Attraction.Tests
 
             Entity ball = world.CreateEntity();
             ball.AddComponent(new PhysicsComponent(ball) { PhysicsShape = new CircleShape(0.5f, 1f) });
+            ball.AddComponent(new TriggerMagSensorComponent { FullCharge = 3000 });
             ball.Refresh();
             level = new EntitySerializer().Serialize(new XElement("level"), ball, world);
-            Shape shape = new EntitySerializer().Deserialize(level.Element("entity"), null, new EntityWorld()).GetComponent<PhysicsComponent>().PhysicsShape;
-            Assert.True(new CircleShape(0.5f, 1f).CompareTo(shape));
+            Entity ballCopy = new EntitySerializer().Deserialize(level.Element("entity"), null, new EntityWorld());
+            Assert.True(new CircleShape(0.5f, 1f).CompareTo(ballCopy.GetComponent<PhysicsComponent>().PhysicsShape));
+            Assert.Equal(3000, ballCopy.GetComponent<TriggerMagSensorComponent>().FullCharge);
         }
 
         [Fact]

@@ -382,6 +382,12 @@ namespace AttractionLibrary.Editor
 
             trigger = (TriggerMagSensorComponent)createTriggerComponent(element, entity, trigger);
 
+            var fullCharge = element.Attribute("fullCharge");
+            if (fullCharge != null)
+            {
+                trigger.FullCharge = long.Parse(fullCharge.Value, CultureInfo.InvariantCulture);
+            }
+
             return trigger;
         }
 
@@ -1108,7 +1114,10 @@ namespace AttractionLibrary.Editor
         {
             AnimationComponent actual = (AnimationComponent)component;
 
-            element.Add(new XAttribute("startAnimation", actual.CurrentAnimation.Name));
+            if (actual.CurrentAnimation != null)
+            {
+                element.Add(new XAttribute("startAnimation", actual.CurrentAnimation.Name));
+            }
             if (actual.AnimationPlayer is AttractionLibrary.Animation.SkinnedModelAnimationPlayer)
             {
                 element.Add(new XAttribute("player_type", "modelAnimation"));
