@@ -664,12 +664,12 @@ namespace Attraction
 
                 base.Draw(gameTime);
             }
-            catch (Exception each)
+            catch (Exception ex)
             {
-                Console.WriteLine(each.ToString());
+                Console.WriteLine(ex.ToString());
                 this.GraphicsDevice.Clear(Color.Black);
                 spriteBatch.Begin();
-                spriteBatch.DrawString(AttractionLibrary.Globals.Menu.FONT_VEGUR, each.ToString(), new Vector2(GraphicsDevice.DisplayMode.Width * 0.5f, GraphicsDevice.DisplayMode.Height * 0.5f), Color.White);
+                spriteBatch.DrawString(AttractionLibrary.Globals.Menu.FONT_VEGUR, ex.ToString(), new Vector2(GraphicsDevice.DisplayMode.Width * 0.5f, GraphicsDevice.DisplayMode.Height * 0.5f), Color.White);
                 spriteBatch.End();
 
                 GamePadState gp;

@@ -239,16 +239,16 @@ namespace Attraction
 
         public string FormatTime(float time)
         {
-            int minutes = (int)time;
-            int seconds = minutes / 60;
-            if (seconds > 0)
-                minutes -= seconds * 60;
-            float milli_seconds = time - seconds * 60;
+            int totalSeconds = (int)time;
+            int minutes = totalSeconds / 60;
+            if (minutes > 0)
+                totalSeconds -= minutes * 60;
+            float seconds = time - minutes * 60;
 
-            string s_seconds = seconds < 10 ? "0" + seconds.ToString() : seconds.ToString();
-            string s_milliseconds = milli_seconds < 10 ? "0" + milli_seconds.ToString("0.00") : milli_seconds.ToString("0.00");
+            string s_minutes = minutes < 10 ? "0" + minutes.ToString() : minutes.ToString();
+            string s_seconds = seconds < 10 ? "0" + seconds.ToString("0.00") : seconds.ToString("0.00");
 
-            return s_seconds + ":" + s_milliseconds;
+            return s_minutes + ":" + s_seconds;
         }
 
         public void ResetZoneSelect()
@@ -433,12 +433,12 @@ namespace Attraction
 
         public override void ShowPopup(string text, string graphic)
         {           
-            Texture2D giveItem = null;
+            Texture2D popupGraphic = null;
             if (!String.IsNullOrEmpty(graphic))
             {
-                giveItem = _contentManager.Load<Texture2D>(graphic);
+                popupGraphic = _contentManager.Load<Texture2D>(graphic);
             }
-            _triggerMenu = new Menu(_game, MENU_TRANSITION.FADE, giveItem, Globals.Menu.BACKGROUNDCOLOR, (float)Globals.Menu.OPACITY, Globals.Menu.FONT_VEGUR, Globals.Menu.TEXTCOLOR);
+            _triggerMenu = new Menu(_game, MENU_TRANSITION.FADE, popupGraphic, Globals.Menu.BACKGROUNDCOLOR, (float)Globals.Menu.OPACITY, Globals.Menu.FONT_VEGUR, Globals.Menu.TEXTCOLOR);
 
             _triggerMenu += new TextScreen(text, _game, false);
             _triggerMenu += new SimpleButton(true, "OK", _game, ALIGN.CENTER, () => { _activeMenu = null; });
