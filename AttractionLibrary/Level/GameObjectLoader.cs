@@ -186,7 +186,7 @@ namespace AttractionLibrary.Level
             jumpSensor.IsSensor = true;
             jumpSensor.IgnoreCollisionWith(tireBody);
 
-            var jointFactory = JointFactory.CreateRevoluteJoint(physicsWorld, playerBody, jumpSensor, Vector2.Zero);
+            var jumpSensorJoint = JointFactory.CreateRevoluteJoint(physicsWorld, playerBody, jumpSensor, Vector2.Zero);
 
             player_input_component.PlayerBody = playerBody;
             player_input_component.Tire = tireBody;

@@ -332,11 +332,11 @@ namespace AttractionLibrary.Systems
                         action_target.Delete();
                         break;
                     case TRIGGERACTION.ToggleParticleSystem:
-                        ParticleComponent js = action_target.GetComponent<ParticleComponent>();
-                        if (js != null)
+                        ParticleComponent particle = action_target.GetComponent<ParticleComponent>();
+                        if (particle != null)
                         {
-                            if (js.Enabled) js.Enabled = false;
-                            else js.Enabled = true;
+                            if (particle.Enabled) particle.Enabled = false;
+                            else particle.Enabled = true;
                             action.Action = TRIGGERACTION.DoNothing;
                         }
                         break;

@@ -219,17 +219,17 @@ namespace AttractionLibrary.Templates
 			if (obj is TriggerComponent)
 			{
 				TriggerComponent template = obj as TriggerComponent;
-				TriggerComponent entya = clone as TriggerComponent;
+				TriggerComponent cloneTrigger = clone as TriggerComponent;
 
 				foreach (TriggerAction ta in template.Actions)
 				{
-					entya.Actions.Add(TriggerAction.MemberwiseClone(ta));
+					cloneTrigger.Actions.Add(TriggerAction.MemberwiseClone(ta));
 
 
 				}
 				if (template.IsActive())
 				{
-					entya.Activate();
+					cloneTrigger.Activate();
 
 				}
 			}
