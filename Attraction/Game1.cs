@@ -581,7 +581,7 @@ namespace Attraction
                         //Update the world.
                         _entityWorld.Update(gameTime.ElapsedGameTime.Milliseconds, ExecutionType.UPDATE);
 
-                        _entityWorld.Delta = (int)gameTime.ElapsedGameTime.Milliseconds;
+                        _entityWorld.Delta = gameTime.ElapsedGameTime.Milliseconds;
                         _entityWorld.DeltaSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
                     }
                 }

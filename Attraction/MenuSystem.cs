@@ -335,7 +335,6 @@ namespace Attraction
         public void BuildMainMenu(string continue_or_new)
         {
             SaveGame save = Globals.Levels.SAVE_GAME_DATA.Value;
-            string current_level = save.CurrentLevel;
             bool hasSaveGame = save.CurrentLevel != Globals.Levels.LEVEL_MANAGER.Value.LevelList[0];
 
             _mainMenu = new Menu(_game, MENU_TRANSITION.CUT_TO, _contentManager.Load<Texture2D>("Textures\\GUI\\menu_main_v3_noBox"), new Rectangle(_spriteBatch.GraphicsDevice.Viewport.Width - 650,

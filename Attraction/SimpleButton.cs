@@ -95,7 +95,7 @@ namespace Attraction
             return 1f;
         }
 
-        private float _start = (float)1;
+        private float _start = 1f;
         private int _duration = 20;
         public int Duration
         {

@@ -136,10 +136,8 @@ namespace AttractionLibrary.Level
             PhysicsComponent playerPhysics = player.GetComponent<PhysicsComponent>();
             playerPhysics.CollisionGroup = Category.Cat5;
             playerPhysics.PhysicsWorld = physicsWorld;
-            var spawnRotation = Vector2.Zero;
             var startPosition = playerPhysics.Position;
             PlayerInputSystem.SpawnPosition = startPosition;
-            spawnRotation = startPosition;
 
             PlayerInputComponent player_input_component = new PlayerInputComponent();
             player.AddComponent(player_input_component);
@@ -150,14 +148,14 @@ namespace AttractionLibrary.Level
             player.AddComponent<ParticleComponent>(playerBubble);
 
             if (playerPhysics.PhysicsBody != null) physicsWorld.RemoveBody(playerPhysics.PhysicsBody);
-            var playerBody = FarseerPhysics.Factories.BodyFactory.CreateRectangle(physicsWorld, 0.65f, 1.3f, 0.0f, spawnRotation, player);
+            var playerBody = FarseerPhysics.Factories.BodyFactory.CreateRectangle(physicsWorld, 0.65f, 1.3f, 0.0f, startPosition, player);
             playerBody.UserData = player;
             playerBody.BodyType = BodyType.Dynamic;
             playerBody.Friction = 0.00001f;
             playerBody.FixedRotation = true;
             playerBody.Restitution = 0f;
 
-            var tireBody = FarseerPhysics.Factories.BodyFactory.CreateCircle(physicsWorld, 0.29f, 2f, spawnRotation + (new Vector2(0.0f, 0.58f)), player);
+            var tireBody = FarseerPhysics.Factories.BodyFactory.CreateCircle(physicsWorld, 0.29f, 2f, startPosition + (new Vector2(0.0f, 0.58f)), player);
             tireBody.UserData = player;
             tireBody.BodyType = BodyType.Dynamic;
             tireBody.FixedRotation = false;
@@ -193,7 +191,7 @@ namespace AttractionLibrary.Level
             player_input_component.WheelJoint = moveMotor;
             player_input_component.JumpSensor = jumpSensor;
             player.AddComponent(playerPhysics);
-            playerPhysics.Position = spawnRotation;
+            playerPhysics.Position = startPosition;
             playerPhysics.Rotation = 0.0f;
             playerPhysics.PhysicsBody = playerBody;
             playerPhysics.BodyType = BodyType.Dynamic;

@@ -817,9 +817,9 @@ namespace AttractionLibrary.Systems
             }
 
             if (Globals.Controls.SPRINTING)
-                input.WheelJoint.MotorSpeed = input.MoveAxis * (float)(float)Globals.Player.SPRINTSPEED;
+                input.WheelJoint.MotorSpeed = input.MoveAxis * (float)Globals.Player.SPRINTSPEED;
             else
-                input.WheelJoint.MotorSpeed = input.MoveAxis * (float)(float)Globals.Player.SPEED;
+                input.WheelJoint.MotorSpeed = input.MoveAxis * (float)Globals.Player.SPEED;
 
             if (input.MoveAxis < -0.01)
             {
