@@ -20,7 +20,7 @@ namespace Attraction
 
             for (int zone = 0; zone < _zones.Length; zone++)
             {
-                Menu menu = new Menu(_game, MENU_TRANSITION.FADE, _contentManager.Load<Texture2D>("Textures\\GUI\\levelselect_trilo_bg"), new Rectangle(85, 55, 1110, 610), new Color(1, 8, 18), 1f, 0.7f);
+                Menu menu = new Menu(_game, MENU_TRANSITION.FADE, _contentManager.Load<Texture2D>("Textures\\GUI\\levelselect_trilo_bg"), new Rectangle(85, 55, 1110, 610), Globals.Menu.BACKGROUNDCOLOR, 1f, 0.7f);
                 menu.PlaySwoosh = true;
 
                 menu += new SimpleButton(false, "LEVEL SELECT", _game, null, Globals.Menu.HIGHLIGHTTEXTCOLOR, Globals.Menu.HIGHLIGHTTEXTCOLOR, new Vector2(_spriteBatch.GraphicsDevice.Viewport.Width / 2, 95), false) { Font = Globals.Menu.FONT_BELLEROSE };

@@ -253,7 +253,7 @@ namespace Attraction
 
         public void ResetZoneSelect()
         {
-            _zoneSelectMenu = new Menu(_game, MENU_TRANSITION.FADE, _contentManager.Load<Texture2D>("Textures\\GUI\\levelselect_trilo_bg"), new Rectangle(85, 55, 1110, 610), new Color(1, 8, 18), 1f, 0.7f);
+            _zoneSelectMenu = new Menu(_game, MENU_TRANSITION.FADE, _contentManager.Load<Texture2D>("Textures\\GUI\\levelselect_trilo_bg"), new Rectangle(85, 55, 1110, 610), Globals.Menu.BACKGROUNDCOLOR, 1f, 0.7f);
             _zoneSelectMenu.PlaySwoosh = true;
 
             _zoneSelectMenu += new SimpleButton(false, "ZONE SELECT", _game, null, Globals.Menu.HIGHLIGHTTEXTCOLOR, Globals.Menu.HIGHLIGHTTEXTCOLOR, new Vector2(_spriteBatch.GraphicsDevice.Viewport.Width / 2, 95), false) { Font = Globals.Menu.FONT_BELLEROSE };

@@ -50,7 +50,7 @@ namespace AttractionLibrary
         private Dictionary<string, Sprite> _sprites = new Dictionary<string, Sprite>();
         private Dictionary<string, Texture2D> _textureList = new Dictionary<string, Texture2D>();
 
-        private Byte4[] _multAlphaArray = new Byte4[4196];
+        private Byte4[] _multAlphaArray = new Byte4[multAlphaArrayLen];
 
         private const int multAlphaArrayLen = 4196;
 
