@@ -3,7 +3,7 @@
 // XmlImporter + PassThroughProcessor) but simulates and draws no particles.
 // Serialized members, in XML order: ParticleEffect: Name, Emitters;
 // Emitter: ParticleTextureAssetPath, ReleaseColour, ReleaseScale, Modifiers; BoxEmitter: Width;
-// ScaleInterpolator3: InitialScale, FinalScale. See the project's report for an example asset.
+// ScaleInterpolator3: InitialScale, FinalScale. Attraction/Content/ParticleEffects/sparks.xml is an example asset.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
