@@ -668,6 +668,7 @@ namespace Attraction
             {
                 Console.WriteLine(ex.ToString());
                 this.GraphicsDevice.Clear(Color.Black);
+                spriteBatch = new SpriteBatch(this.GraphicsDevice);
                 spriteBatch.Begin();
                 spriteBatch.DrawString(AttractionLibrary.Globals.Menu.FONT_VEGUR, ex.ToString(), new Vector2(GraphicsDevice.DisplayMode.Width * 0.5f, GraphicsDevice.DisplayMode.Height * 0.5f), Color.White);
                 spriteBatch.End();

@@ -22,8 +22,9 @@ namespace Attraction
                 {
                     game.Run();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.ToString());
                 }
             }
         }
