@@ -32,6 +32,7 @@ namespace Attraction
         private Color _fontColor;
         private Color _highlightFontColor;
         private Rectangle _menuRect;
+        private Texture2D _rectTex;
         private MENU_TRANSITION _trans;
 
         private Game1 _game;
@@ -384,7 +385,7 @@ namespace Attraction
 
                             case ALIGN.RIGHT:
                                 {
-                                    x = _game.spriteBatch.GraphicsDevice.Viewport.Width - 95;
+                                    x = _game.spriteBatch.GraphicsDevice.Viewport.Width - mi.Area.X / 2f - 95;
                                     y = _game.spriteBatch.GraphicsDevice.Viewport.Height / 2 + heightSoFar - itemHeight / 2f;
                                 } break;
                         }
@@ -801,10 +802,11 @@ namespace Attraction
 
             if (!MenuRectIsEmpty())
             {
-                Texture2D rectTex = new Texture2D(sb.GraphicsDevice, 1, 1);
-                rectTex.SetData(new[] { _backgroundColor });
+                if (_rectTex == null)
+                    _rectTex = new Texture2D(sb.GraphicsDevice, 1, 1);
+                _rectTex.SetData(new[] { _backgroundColor });
 
-                sb.Draw(rectTex, _menuRect, Color.White * _rectAlpha * _menuAlpha);
+                sb.Draw(_rectTex, _menuRect, Color.White * _rectAlpha * _menuAlpha);
             }
 
             foreach (MenuItem mi in _options)

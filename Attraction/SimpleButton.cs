@@ -162,7 +162,7 @@ namespace Attraction
             GamePadButtons buttonPress = gp.Buttons;
 
             if ((buttonPress.A == ButtonState.Pressed && _game.PrevGpState.Buttons.A == ButtonState.Released)
-                || (kb.IsKeyDown(Keys.Enter) && kb != _game.PrevKbState)
+                || (kb.IsKeyDown(Keys.Enter) && _game.PrevKbState.IsKeyUp(Keys.Enter))
                || (ms.LeftButton == ButtonState.Pressed && IsMouseOver(ms) && ms.LeftButton != _game.PrevMsState.LeftButton))
             {
                 if (_action != null)

@@ -46,13 +46,13 @@ namespace Attraction
         public void SlideRight()
         {
             if(_sliderVal < 1)
-                _sliderVal += 0.1f;
+                _sliderVal = Math.Min(_sliderVal + 0.1f, 1);
         }
 
         public void SlideLeft()
         {
             if (_sliderVal > 0)
-                _sliderVal -= 0.1f;
+                _sliderVal = Math.Max(_sliderVal - 0.1f, 0);
         }
 
         public void SaveDataAction()

@@ -64,7 +64,7 @@ namespace Attraction
                     currentlineLength = 0;
                 }
 
-                Vector2 wordSize = _font.MeasureString(word);
+                Vector2 wordSize = _font.MeasureString(word.Contains("@") ? _game.PlayerStrings[word] : word);
 
                 if (currentlineLength + wordSize.X < targetLineLength)
                 {

@@ -1,8 +1,10 @@
+using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Attraction;
 using AttractionLibrary;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -36,6 +38,14 @@ namespace Attraction.Tests
                 GameRunner.Idle(game, 0.5);
                 Assert.Same(menus._mainMenu, menus.ActiveMenu);
                 Assert.Equal(new[] { "New Game", "Level Select", "Options", "Exit" }, GameRunner.Items(menus._mainMenu));
+
+                // Enter held on Options while another key goes down is no new press.
+                GameRunner.Press(game, Keys.Down);
+                GameRunner.Press(game, Keys.Down);
+                game.PrevKbState = new KeyboardState(Keys.Enter);
+                menus.Update(new GameTime(), new GamePadState(), new KeyboardState(Keys.Enter, Keys.Space), new MouseState());
+                GameRunner.Idle(game, 1);
+                Assert.Same(menus._mainMenu, menus.ActiveMenu);
             }
         }
 
@@ -65,6 +75,28 @@ namespace Attraction.Tests
                 GameRunner.Press(game, Keys.Down);
                 GameRunner.Press(game, Keys.Left);
                 Assert.Equal(gender - 0.1f, Globals.Levels.SAVE_GAME_DATA.Value.Gender, 3);
+                // Stepped to either end, a slider stops at 1 and at 0.
+                for (int i = 0; i < 12; i++)
+                {
+                    GameRunner.Press(game, Keys.Right);
+                }
+                Assert.Equal(1f, Globals.Levels.SAVE_GAME_DATA.Value.Gender);
+                for (int i = 0; i < 12; i++)
+                {
+                    GameRunner.Press(game, Keys.Left);
+                }
+                Assert.Equal(0f, Globals.Levels.SAVE_GAME_DATA.Value.Gender);
+
+                // Drawing the menu's rectangle again makes no new texture.
+                FieldInfo resources = typeof(GraphicsDevice).GetField("_resources", BindingFlags.NonPublic | BindingFlags.Instance);
+                int count = ((IList)resources.GetValue(game.GraphicsDevice)).Count;
+                for (int i = 0; i < 3; i++)
+                {
+                    game.spriteBatch.Begin();
+                    menus.ActiveMenu.Draw(game.spriteBatch);
+                    game.spriteBatch.End();
+                }
+                Assert.InRange(((IList)resources.GetValue(game.GraphicsDevice)).Count, 0, count + 1);
 
                 GameRunner.Press(game, Keys.Down);
                 GameRunner.Press(game, Keys.Enter);
