@@ -76,7 +76,7 @@ namespace AttractionLibrary.Components
 
         public bool SimulationEnabled
         {
-            get { return PhysicsWorld != null && PhysicsShape != null && PhysicsBody.Enabled; }
+            get { return PhysicsWorld != null && PhysicsShape != null && PhysicsBody != null && PhysicsBody.Enabled; }
         }
 
         public float Friction

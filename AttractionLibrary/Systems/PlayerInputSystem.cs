@@ -453,7 +453,6 @@ namespace AttractionLibrary.Systems
             playerBody.IgnoreCollisionWith(input.Tire);
             input.Tire.IgnoreCollisionWith(playerBody);
 
-            JointFactory.CreateRevoluteJoint(w, playerBody, input.Tire, Vector2.Zero);
             FarseerPhysics.Dynamics.Joints.RevoluteJoint rev = JointFactory.CreateRevoluteJoint(w, playerBody, input.Tire, Vector2.Zero);
             rev.MaxMotorTorque = Globals.Player.MAXTORQUE;
             rev.MotorEnabled = true;
