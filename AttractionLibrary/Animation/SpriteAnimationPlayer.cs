@@ -17,7 +17,7 @@ namespace AttractionLibrary.Animation
         {
             get
             {
-                return _frameInterval.Milliseconds;
+                return (int)_frameInterval.TotalMilliseconds;
             }
 
             set
@@ -50,6 +50,7 @@ namespace AttractionLibrary.Animation
                         while (!sr.EndOfStream)
                         {
                             string line = sr.ReadLine();
+                            if (line.Trim().Length == 0) continue;
                             string[] keyvalue = line.Split('=');
                             string[] xywhString = keyvalue[1].Trim().Split(' ');
                             Rectangle xywh = new Rectangle(
@@ -129,7 +130,7 @@ namespace AttractionLibrary.Animation
                     if (f.Name.StartsWith(tag))
                     {
                         SpriteAnimation s = LoadAnimation("Animations/" + f.Name);
-                        _animations.Add(s.Name, s);
+                        if (s != null) _animations.Add(s.Name, s);
                     }
                 }
             }

@@ -83,6 +83,7 @@ namespace AttractionLibrary
             if (_song != null)
             {
                 _song.Stop();
+                _song.Dispose();
             }
             _song = _songs[name].CreateInstance();
             _song.Volume = _musicVolume;
@@ -100,6 +101,7 @@ namespace AttractionLibrary
             if (_song != null)
             {
                 _song.Stop();
+                _song.Dispose();
                 _song = null;
             }
             PlaylistPlaying = false;

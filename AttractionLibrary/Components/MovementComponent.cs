@@ -177,6 +177,7 @@ namespace AttractionLibrary.Components
         {
             _nodes.Clear();
             _nextIndex = 0;
+            _currentDirection = 1;
         }
 
         public override bool Equals(object obj)

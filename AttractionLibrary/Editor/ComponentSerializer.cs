@@ -527,46 +527,47 @@ namespace AttractionLibrary.Editor
                 component = new MovementComponent();
             }
 
-            try
+            XAttribute potential;
+
+            // Retrieve velocity.
+            potential = element.Attribute("velocity");
+            if (potential != null)
             {
-                XAttribute potential;
-
-                // Retrieve velocity.
-                potential = element.Attribute("velocity");
                 component.Velocity = float.Parse(potential.Value, CultureInfo.InvariantCulture);
-
-                // Retrieve isLooping
-                potential = element.Attribute("isLooping");
-                component.IsLooping = bool.Parse(potential.Value);
-
-                potential = element.Attribute("isRelative");
-                if (potential != null)
-                {
-                    component.IsRelative = bool.Parse(potential.Value);
-                }
-
-                potential = element.Attribute("easing");
-                if (potential != null)
-                {
-                    component.Easing = EnumTools.Parse<MovementComponent.EasingMethod>(potential.Value);
-                }
-
-                potential = element.Attribute("rotationVelocity");
-                if (potential != null)
-                {
-                    component.RotationVelocity = float.Parse(potential.Value, CultureInfo.InvariantCulture);
-                }
-                
-
-                // Retrieve Nodes.
-                var nodes = element.Elements("node");
-                foreach (var node in nodes)
-                {
-                    component.Nodes.Add(createVector2(node));
-                }
             }
-            catch
-            { }
+
+            // Retrieve isLooping
+            potential = element.Attribute("isLooping");
+            if (potential != null)
+            {
+                component.IsLooping = bool.Parse(potential.Value);
+            }
+
+            potential = element.Attribute("isRelative");
+            if (potential != null)
+            {
+                component.IsRelative = bool.Parse(potential.Value);
+            }
+
+            potential = element.Attribute("easing");
+            if (potential != null)
+            {
+                component.Easing = EnumTools.Parse<MovementComponent.EasingMethod>(potential.Value);
+            }
+
+            potential = element.Attribute("rotationVelocity");
+            if (potential != null)
+            {
+                component.RotationVelocity = float.Parse(potential.Value, CultureInfo.InvariantCulture);
+            }
+            
+
+            // Retrieve Nodes.
+            var nodes = element.Elements("node");
+            foreach (var node in nodes)
+            {
+                component.Nodes.Add(createVector2(node));
+            }
 
             return component;
         }
@@ -1153,15 +1154,15 @@ namespace AttractionLibrary.Editor
             {
                 result.Add(new XAttribute("yVelocity", action.TargetVelocityY));
             }
-            if (action.AttractMagnetStrength > float.Epsilon || action.AttractMagnetStrength < 0f && action.AttractMagnetStrength > -float.Epsilon)
+            if (action.AttractMagnetStrength > float.Epsilon || action.AttractMagnetStrength < -float.Epsilon)
             {
                 result.Add(new XAttribute("attractMagnetStrength", action.AttractMagnetStrength));
             }
-            if (action.RepelMagnetStrength > float.Epsilon || action.RepelMagnetStrength < 0f && action.RepelMagnetStrength > -float.Epsilon)
+            if (action.RepelMagnetStrength > float.Epsilon || action.RepelMagnetStrength < -float.Epsilon)
             {
                 result.Add(new XAttribute("repelMagnetStrength", action.RepelMagnetStrength));
             }
-            if (action.ZoomFactor > float.Epsilon || action.ZoomFactor < 0f && action.ZoomFactor > -float.Epsilon)
+            if (action.ZoomFactor > float.Epsilon || action.ZoomFactor < -float.Epsilon)
             {
                 result.Add(new XAttribute("zoomFactor", action.ZoomFactor));
             }

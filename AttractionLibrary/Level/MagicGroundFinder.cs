@@ -240,7 +240,8 @@ namespace AttractionLibrary.Level
 					map.Nodes.TryGetValue(next, out node);
 					map.RemoveAdjacency( node.Key, lastvertex );
 				}
-				vertices.Add(node.Key);
+				if (node.Key != vertices[0]) // A closed outline ends on its start vertex, which is already in.
+					vertices.Add(node.Key);
 				polygons.Add(vertices);
 			}
 			return polygons.ToArray();

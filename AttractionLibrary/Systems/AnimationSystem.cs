@@ -26,6 +26,7 @@ namespace AttractionLibrary.Systems
         {
             base.Begin();
             _updateTime = DateTime.Now;
+            if (_lastUpdate == DateTime.MinValue) _lastUpdate = _updateTime;
         }
 
         public override void Process(Entity entity)

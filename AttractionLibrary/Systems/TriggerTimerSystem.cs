@@ -325,7 +325,7 @@ namespace AttractionLibrary.Systems
                             var p_physics = player.GetComponent<PhysicsComponent>();
                             Vector2 dir = action.AccelerationDirection;
                             dir.Normalize();
-                            p_physics.PhysicsBody.ApplyLinearImpulse(action.AccelerationDirection);
+                            p_physics.PhysicsBody.ApplyLinearImpulse(dir);
                         }
                         break;
                     case TRIGGERACTION.EraseEntity:

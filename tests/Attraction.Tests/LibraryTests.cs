@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using Artemis;
@@ -14,6 +16,7 @@ using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -49,7 +52,7 @@ namespace Attraction.Tests
 
             Vertices outline = Assert.Single(ground);
             Vector2[] corners = { new Vector2(0, 0), new Vector2(2, 0), new Vector2(2, 1), new Vector2(0, 1) };
-            Assert.Equal(corners.OrderBy(v => v.X).ThenBy(v => v.Y), outline.Distinct().OrderBy(v => v.X).ThenBy(v => v.Y));
+            Assert.Equal(corners.OrderBy(v => v.X).ThenBy(v => v.Y), outline.OrderBy(v => v.X).ThenBy(v => v.Y));
         }
 
         [Fact]
@@ -97,6 +100,16 @@ namespace Attraction.Tests
             Entity ballCopy = new EntitySerializer().Deserialize(level.Element("entity"), null, new EntityWorld());
             Assert.True(new CircleShape(0.5f, 1f).CompareTo(ballCopy.GetComponent<PhysicsComponent>().PhysicsShape));
             Assert.Equal(3000, ballCopy.GetComponent<TriggerMagSensorComponent>().FullCharge);
+
+            TriggerTimerComponent timer = new TriggerTimerComponent();
+            timer.Actions.Add(new TriggerAction { Action = TRIGGERACTION.ChargeMagnet, AttractMagnetStrength = -2, RepelMagnetStrength = -2, ZoomFactor = -2 });
+            TriggerAction negative = ((TriggerComponent)ComponentSerializer.Deserialize(ComponentSerializer.Serialize(new XElement("entity"), timer).Elements().First(), null)).Actions[0];
+            Assert.Equal(new[] { -2f, -2f, -2f }, new[] { negative.AttractMagnetStrength, negative.RepelMagnetStrength, negative.ZoomFactor });
+
+            // A movement without velocity keeps its nodes; a malformed value is refused, not dropped.
+            XElement still = new XElement("MovementComponent", new XElement("node", new XAttribute("X", 1), new XAttribute("Y", 2)));
+            Assert.Equal(new[] { new Vector2(1, 2) }, ((MovementComponent)ComponentSerializer.Deserialize(still, null)).Nodes);
+            Assert.Throws<FormatException>(() => ComponentSerializer.Deserialize(new XElement("MovementComponent", new XAttribute("velocity", "fast")), null));
         }
 
         [Fact]
@@ -114,6 +127,11 @@ namespace Attraction.Tests
                 }
                 Assert.Equal(looping ? new[] { 1f, 2f, 1f, 0f } : new[] { 1f, 2f, 2f, 2f }, next);
                 Assert.Equal(looping ? 1f : 0f, movement.StepSize);
+
+                movement.Clear();
+                movement.Nodes.AddRange(new[] { new Vector2(5, 0), new Vector2(6, 0) });
+                movement.Advance();
+                Assert.Equal(6f, movement.NextNode.X);
             }
         }
 
@@ -214,6 +232,16 @@ namespace Attraction.Tests
             TriggerSystem.ExecuteTriggerActions(move, laser, world);
             run(world, () => !crate.HasComponent<MovementComponent>());
             Assert.Equal(new Vector2(4, 0), crate.GetComponent<PhysicsComponent>().Position);
+
+            Body body = player.GetComponent<PhysicsComponent>().PhysicsBody;
+            body.BodyType = BodyType.Dynamic;
+            TriggerColliderComponent push = new TriggerColliderComponent();
+            push.Actions.Add(new TriggerAction { Action = TRIGGERACTION.AcceleratePlayer, AccelerationDirection = new Vector2(0, -3) });
+            TriggerSystem.ExecuteTriggerActions(push, laser, world);
+            Vector2 pushed = body.LinearVelocity;
+            body.LinearVelocity = Vector2.Zero;
+            body.ApplyLinearImpulse(new Vector2(0, -1));
+            Assert.Equal(body.LinearVelocity, pushed);
         }
 
         [Fact]
@@ -272,6 +300,33 @@ namespace Attraction.Tests
             player.Start();
             player.Update(player.Duration + TimeSpan.FromSeconds(0.1));
             Assert.False(player.IsRunning);
+
+            // The animation system's first frame adds no time since the start of the calendar.
+            player.Start();
+            EntityWorld world = new EntityWorld();
+            world.SystemManager.SetSystem(new AnimationSystem(), ExecutionType.UPDATE, 0);
+            world.InitializeAll(false);
+            Entity model = world.CreateEntity();
+            model.AddComponent(new AnimationComponent(model, player.ContentManager, player));
+            model.Refresh();
+            world.Update(16, ExecutionType.UPDATE);
+            Assert.True(player.IsRunning);
+
+            // An empty sprite animation file loads no animation.
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(Path.Combine(folder, "Content", "Animations"));
+            File.WriteAllText(Path.Combine(folder, "Content", "Animations", "blink_shut.txt"), "");
+            string current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                new SpriteAnimationPlayer().AnimationTag = "blink";
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
@@ -312,6 +367,7 @@ namespace Attraction.Tests
             audio.PlaylistPlaying = true;
             audio.Update(new GameTime());
             Assert.Equal(0, audio.CurrentSongIdx);
+            SoundEffectInstance first = (SoundEffectInstance)typeof(AudioManager).GetField("_song", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(audio);
 
             DateTime end = DateTime.Now.AddSeconds(8);
             while (audio.CurrentSongIdx == 0 && DateTime.Now < end)
@@ -320,6 +376,7 @@ namespace Attraction.Tests
                 audio.Update(new GameTime());
             }
             Assert.Equal(1, audio.CurrentSongIdx);
+            Assert.True(first.IsDisposed);
             audio.StopSong();
             Assert.False(audio.PlaylistPlaying);
         }
