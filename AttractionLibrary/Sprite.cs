@@ -71,8 +71,8 @@ namespace AttractionLibrary
                     Texture = _spriteManager.Content.Load<Texture2D>(value);
                     Origin = new Vector2(Texture.Width * 0.5f, Texture.Height * 0.5f);
                     _sourceRectangle = new Rectangle(0, 0, Texture.Width, Texture.Height);
-                    _path = value;
                 }
+                _path = value;
             }
             get
             {

@@ -342,6 +342,7 @@ namespace AttractionLibrary
                 while (!sr.EndOfStream)
                 {
                     string line = sr.ReadLine();
+                    if (line.Trim().Length == 0) continue;
                     string[] keyvalue = line.Split('=');
                     string[] xywhString = keyvalue[1].Trim().Split(' ');
                     Rectangle xywh = new Rectangle(

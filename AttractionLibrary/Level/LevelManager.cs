@@ -435,7 +435,7 @@ namespace AttractionLibrary.Level
                 }
 
             float proportion = 0.0f;
-            float increment = 1.0f / (device.Viewport.Height);
+            float increment = 1.0f / (data.Length - 1);
             for (int i = 0; i < data.Length; i++)
                 {
                 data[i] = Color.Lerp(top, bottom, proportion);

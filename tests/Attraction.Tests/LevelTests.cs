@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Attraction;
@@ -31,6 +32,23 @@ namespace Attraction.Tests
                 Assert.Equal("potatoHead:top", sprites.Load("potatoHead.png:top").Name);
                 Assert.Equal("AngleTile", sprites.Load("AngleTile.png").Name);
                 Assert.Same(sprites["potatoHead"], sprites.Load("AngleTile:nothing"));
+                Assert.Equal("AngleTile", sprites.Load("AngleTile.png").Path);
+                Color[] gradient = new Color[512];
+                Globals.Levels.CURRENT_LEVEL_BG.Value.GetData(gradient);
+                Assert.True(Vector4.Distance(((Color)Globals.Levels.ACT1_BACKGROUND_BOTTOM).ToVector4(), gradient[511].ToVector4()) < 0.01f);
+
+                // A pack's blank line is skipped, and its sprites keep the pack's path.
+                File.WriteAllText("Content/Textures/blankLines.txt", "dot = 1 2 3 4\n\n");
+                try
+                {
+                    sprites.LoadPack("blankLines");
+                    Assert.Equal(new Rectangle(1, 2, 3, 4), sprites["dot"].SourceRectangle);
+                    Assert.Equal("blankLines", sprites["dot"].Path);
+                }
+                finally
+                {
+                    File.Delete("Content/Textures/blankLines.txt");
+                }
 
                 XElement saved = ComponentSerializer.Serialize(new XElement("entity"), GameRunner.Player.GetComponent<AnimationComponent>());
                 AnimationComponent copy = (AnimationComponent)ComponentSerializer.Deserialize(saved.Element("AnimationComponent"), null);
